@@ -1,0 +1,142 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using OpenTK;
+using OpenTK.Graphics;
+using OpenTK.Graphics.OpenGL;
+
+namespace VBO
+{
+	/// <summary>
+	/// Base for GL vertex buffers. Subclasses fill and draw the data, and this class owns the
+	/// buffer ids and the parsed layout.
+	/// </summary>
+	public abstract class VertexBufferObject
+	{
+
+		// Array-data
+		protected float[] f;
+		protected int num_points;
+		protected ushort[] indices;
+
+		// Hantering
+		protected uint[] VBOid = null;
+		protected string layout_type;
+		protected VertexLayout layout = null;
+		protected bool use_indices = false;
+		protected BufferUsageHint bufferusagehint;
+		protected static int FIRST_ATTRIB_REGISTER = 8;
+		private int v_ind = 0, i_ind = 1; // hårdkoda med 0,1 för enklare och bättre arrayer
+
+		abstract public void Render(BeginMode mode = BeginMode.Triangles);
+		abstract public void LoadFromFile(string fn, bool buffernow);
+
+		public VertexBufferObject(string layout_type, BufferUsageHint bufferusagehint, bool use_indices)
+		{
+			this.use_indices = use_indices;
+			// Slot 0 of VBOid is always the vertex buffer. Slot 1 is the index buffer and exists
+			// only when use_indices is set.
+			int num = use_indices ? 2 : 1;
+
+			VBOid = new uint[num];
+			GL.GenBuffers(num, VBOid);
+
+			// fixa ihop vertex-attribut-layout
+			ParseLayoutType(layout_type);
+			this.layout_type = layout_type;
+			this.bufferusagehint = bufferusagehint;
+		}
+
+		protected void BindBuffers()
+		{
+			if (VBOid != null)
+			{
+				GL.BindBuffer(BufferTarget.ArrayBuffer, VBOid[v_ind]);
+				if (use_indices) GL.BindBuffer(BufferTarget.ElementArrayBuffer, VBOid[i_ind]);
+			}
+		}
+		protected void ReleaseBuffers()
+		{
+			GL.BindBuffer(BufferTarget.ArrayBuffer, 0);
+			if (use_indices) GL.BindBuffer(BufferTarget.ElementArrayBuffer, 0);
+
+		}
+
+
+		/// <summary>
+		/// Initierar attributarrayen med rätt attributtyper och storlekar. Iochmed detta fattar shadern "hur" vertexattribut ska hanteras
+		/// </summary>
+		/// <param name="layout_type">layouttyp, ex layouttypen P3N3T3A4 (position (3 dim)) </param>
+		protected int ParseLayoutType(string layout_type)
+		{
+			int size = 0, psize = 0, nsize = 0, csize = 0, tsize = 0;
+			int fsize = 0;
+			List<int> aonsize = new List<int>();
+
+			// The layout is read as letter-digit pairs, case-insensitive, with one digit per pair.
+			// "V3N3T2" gives v=3, n=3, t=2. A trailing unpaired character is skipped. A size above
+			// 4 or an unknown letter returns -1 and leaves layout unset.
+			for (int i = 0; i < layout_type.Length - 1; i += 2)
+			{
+				char t = char.ToLower(layout_type[i]);
+				if (char.IsLetter(t))
+				{
+					if (char.IsDigit(layout_type[i + 1]))
+					{
+						size = int.Parse(new String(layout_type[i + 1], 1));
+						if (size > 4)
+						{
+							// error: u r a dumbass
+							return -1;
+						}
+						switch (t)
+						{
+							// 'v' is the position letter here.
+							case 'v': psize = size;
+								break;
+							case 'n': nsize = size;
+								break;
+							case 'c': csize = size;
+								break;
+							case 't': tsize = size;
+								break;
+							case 'a': aonsize.Add(size);
+								break;
+							case 'b':
+							case 'u':
+							default:
+								return -1;
+						}
+						fsize += size;
+
+					}
+					else
+					{
+						return -1;
+					}
+				}
+				else
+				{
+
+					return -1;
+				}
+			}
+
+			layout = new VertexLayout(psize, nsize, csize, tsize, aonsize.ToArray());
+			return 0;
+		}
+
+
+
+		/// <summary>
+		/// This frees every id generated in the constructor, which is one buffer or two.
+		/// </summary>
+		public void Delete()
+		{
+			GL.DeleteBuffers(VBOid.Length, VBOid);
+		}
+
+
+
+	}
+}
