@@ -60,8 +60,10 @@ namespace StarterKit
 
             int temp_counter = 0;
 
-            // The version string starts with "major.minor", for example "3.3.0 ...", which splits
-            // into "3", "3" and "0 ...". int.Parse throws if the first token is not a bare number.
+            // The version string is "major.minor[.release][ vendor info]", for example "3.3.0 ..."
+            // or "3.1 Mesa 22.3.6", which splits into "3", "1 Mesa 22", "3" and "6", so the minor
+            // number is read up to the first space. int.Parse throws if the first token is not a
+            // bare number.
             string version = GL.GetString(StringName.Version);
             string[] tokens = version.Split('.');
             bool ver_ok = true;
@@ -71,7 +73,7 @@ namespace StarterKit
             {
                 // The minor number is read only when major is 3: "3.1" fails the check, while
                 // "3.2" and any major of 4 or more pass.
-                int minor = int.Parse(tokens[1]);
+                int minor = int.Parse(tokens[1].Split(' ')[0]);
                 if (minor < 2) ver_ok = false;
             }
             if (!ver_ok)
@@ -239,7 +241,7 @@ namespace StarterKit
             taldevexlogo.ZPos = -5;
             taldevexlogo.Direction = new Vector3(0.01f, -0.1f, 0.01f);
             taldevexlogo.SpanDirFrom = new Vector3(-0.01f, -0.1f, -0.01f);
-            taldevexlogo.SpanDirFrom = new Vector3(0.01f, -0.1f, 0.01f);
+            taldevexlogo.SpanDirTo = new Vector3(0.01f, -0.1f, 0.01f);
             taldevexlogo.Load("img/taldevex_logo_small.png");
             credits.AddActor(taldevexlogo);
 

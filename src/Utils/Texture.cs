@@ -1,4 +1,3 @@
-using System.Drawing.Imaging;
 using OpenTK.Graphics.OpenGL;
 using TexLib;
 

@@ -38,7 +38,7 @@ namespace VBO
 		/// </summary>
 		private VertexVNT[] vertices;
 
-		public VertexBufferObjectILVNT(BufferUsageHint bufferusagehint = BufferUsageHint.StaticDraw, Boolean use_indices = true) : base("V3N3T2", bufferusagehint, use_indices)
+		public VertexBufferObjectILVNT(BufferUsageHint bufferusagehint = BufferUsageHint.StaticDraw, bool use_indices = true) : base("V3N3T2", bufferusagehint, use_indices)
 		{
 
 		}
@@ -255,7 +255,7 @@ namespace VBO
 		/// </summary>
 		private VertexVN[] vertices;
 
-		public VertexBufferObjectILVN(BufferUsageHint bufferusagehint = BufferUsageHint.StaticDraw, Boolean use_indices = true) : base("V3N3", bufferusagehint, use_indices)
+		public VertexBufferObjectILVN(BufferUsageHint bufferusagehint = BufferUsageHint.StaticDraw, bool use_indices = true) : base("V3N3", bufferusagehint, use_indices)
 		{
 
 		}
@@ -425,7 +425,7 @@ namespace VBO
         /// utility will use to maintain this buffer in memory. Refer to OpenTK.GL 
         /// documentation for details of the buffer usage hint enumerator.</param>
         /// <param name="use_indices">If set to <c>true</c> the buffer is drawn through an index array.</param>
-        public VertexBufferObjectILVC(BufferUsageHint bufferusagehint = BufferUsageHint.StaticDraw, Boolean use_indices = true) : base("V3C4", bufferusagehint, use_indices)
+        public VertexBufferObjectILVC(BufferUsageHint bufferusagehint = BufferUsageHint.StaticDraw, bool use_indices = true) : base("V3C4", bufferusagehint, use_indices)
 		{
 			this.use_indices = use_indices;
 		}

@@ -54,7 +54,7 @@ namespace VBO
             {
                 if (layout.IsUsed(i))
                 {
-                    VertexLayout.Attrib a = layout.GetAttrib(i);
+                    Attrib a = layout.GetAttrib(i);
 
                     GL.VertexAttribPointer(a.Location, a.Dim, VertexAttribPointerType.Float, false, 0, next);
                     GLError.Query("8");
