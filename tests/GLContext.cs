@@ -5,6 +5,8 @@ using OpenTK.Graphics.OpenGL;
 using Utils;
 using Xunit;
 
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 /// <summary>
 /// One hidden window whose GL context the GL tests share. They run in one collection, so one at a
 /// time on the thread that made the context current.
