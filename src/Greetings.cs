@@ -24,11 +24,6 @@ public class Greetings : Scene
     private string greeting = "";
     private float brightness = 0.0f;
 
-    public string Greeting
-    {
-        get { return greeting; }
-    }
-
     public Greetings(string name, Texture part_tex, TextureFont font, int width, int height)
         : base(name)
     {

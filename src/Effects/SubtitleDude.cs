@@ -42,11 +42,6 @@ namespace Effects
             get { return true; }
         }
 
-        public string Line
-        {
-            get { return line; }
-        }
-
         public SubtitleDude(int id, int width, int height, TextureFont font)
         {
             this.id = id;
