@@ -34,6 +34,14 @@ public class ScheduleTests
             Thread.Sleep(5);
         }
         Assert.Equal(new[] { "amazon 0", "nova 3", "stop 0" }, seen);
+
+        // A missing file gives an empty schedule, and no scene ends the demo.
+        foreach (string[] files in new[] { new[] { times, "missing.synch" }, new[] { "missing.txt", scenes } })
+        {
+            synch = new Synch();
+            synch.LoadSynchFiles(files[0], files[1]);
+            Assert.Null(synch.GetScene());
+        }
     }
 
     [Fact]

@@ -90,14 +90,27 @@ namespace Utils
 
             GLError.Query("init 3");
 
-            // The framebuffer is unbound before its status is read, so the status returned is that
-            // of the default framebuffer.
-            GL.Ext.BindFramebuffer(FramebufferTarget.FramebufferExt, 0);
-            
+            // The status is read while this framebuffer is still bound, then it is unbound.
 			FramebufferErrorCode status = GL.CheckFramebufferStatus(FramebufferTarget.FramebufferExt);
 
-            if (status == FramebufferErrorCode.FramebufferComplete)
-                return;
+            GL.Ext.BindFramebuffer(FramebufferTarget.FramebufferExt, 0);
+
+            if (status != FramebufferErrorCode.FramebufferComplete)
+                System.Console.WriteLine("Framebuffer incomplete: " + status);
+        }
+
+        /// <summary>
+        /// Frees the framebuffer, its depth renderbuffer and its textures.
+        /// </summary>
+        public void Delete()
+        {
+            if (color_tex != null)
+                color_tex.Delete();
+            if (depth_tex != null)
+                depth_tex.Delete();
+            if (use_depth_renderbuffer)
+                GL.Ext.DeleteRenderbuffers(1, ref rb_depth);
+            GL.Ext.DeleteFramebuffers(1, ref fbo);
         }
         
         /// <summary>

@@ -62,8 +62,10 @@ namespace Utils{
             {
                 file = new StreamWriter(fn);
             }
-            catch (Exception)
+            catch (Exception e)
             {
+                // The points stay recorded, so the dump can be tried again.
+                Console.WriteLine("Could not write " + fn + ": " + e.Message);
                 return;
             }
             int i = 0;

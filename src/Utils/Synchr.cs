@@ -184,8 +184,9 @@ namespace Utils{
 
         public void LoadSynchFiles(String timefile = "data/synchtime_dump.txt", String synchfile = "data/scenes.synch")
         {
-            Dictionary<int, SynchTime> stimes = LoadTimeFile(timefile);
-            synchpoints = LoadSynchFile(synchfile, stimes);
+            // A missing file reads as an empty one, so the schedule is empty and the demo ends.
+            Dictionary<int, SynchTime> stimes = LoadTimeFile(timefile) ?? new Dictionary<int, SynchTime>();
+            synchpoints = LoadSynchFile(synchfile, stimes) ?? new Stack<SynchPoint>();
             //pop the top element - it is the current scene
             if (synchpoints.Count > 0)
             {

@@ -57,6 +57,8 @@ namespace Utils
             TextureUnit slot = TextureUnit.Texture0)
         {
             this.slot = slot;
+            this.width = data.GetLength(1);
+            this.height = data.GetLength(0);
 
             GL.ActiveTexture(this.slot);
             GL.GenTextures(1, out id);
