@@ -97,5 +97,6 @@ public class Greetings : Scene
     {
         base.CleanUp();
         sparks.CleanUp();
+        fbo.Delete();
     }
 }

@@ -15,6 +15,12 @@ public class ParticleActorTests
 {
     private GLContext gl;
 
+    private class Engine : ParticleEngine
+    {
+        public Engine() : base(0, 500, "") { }
+        public VBO.VertexVC[] Particles => particles;
+    }
+
     public ParticleActorTests(GLContext gl)
     {
         this.gl = gl;
@@ -48,6 +54,18 @@ public class ParticleActorTests
             Draw(stars);
             Assert.True(gl.Lit() > lit / 2);
         }
+    }
+
+    [Fact]
+    public void WithTheDefaultSpansEveryParticleLivesAndMoves()
+    {
+        Engine engine = new Engine();
+        engine.Load();
+        VBO.VertexVC[] start = (VBO.VertexVC[])engine.Particles.Clone();
+        engine.Update("egg", 0, 0);
+        engine.Update("egg", 0, 33);
+        for (int i = 0; i < start.Length; i++)
+            Assert.NotEqual(start[i].Position, engine.Particles[i].Position);
     }
 
     [Fact]

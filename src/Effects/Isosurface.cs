@@ -206,9 +206,9 @@ namespace Effects
             ushort[] v = new ushort[8];
 
             // tetrahedonize !
-            for (int z = 1; z < xdim - 1; z++)
-                for (int y = 1; y < ydim - 1; y++)
-                    for (int x = 1; x < zdim - 1; x++)
+            for (int z = 0; z < xdim - 1; z++)
+                for (int y = 0; y < ydim - 1; y++)
+                    for (int x = 0; x < zdim - 1; x++)
                     {
                         v[0] = (ushort)getVind(z, y, x);
                         v[1] = (ushort)getVind(z+1, y, x);

@@ -40,10 +40,9 @@ namespace Effects
         protected Vector4 r_span_to;
         /// <summary>
         /// Life is scaled by a random factor in [span_life_from, span_life_to), so with the
-        /// defaults a particle's life lies in [-life, life); negative lives expire on the first
-        /// update.
+        /// defaults a particle's life lies in [0, life).
         /// </summary>
-        protected float span_life_from = -1.0f;
+        protected float span_life_from = 0.0f;
         protected float span_life_to = 1.0f;
         public bool IsLoaded { get { return is_loaded; } }
         public int Id { get { return id; } }

@@ -64,6 +64,7 @@ namespace Effects
             AssignScalars();
             ComputeGradients();
             TetrahedeIt();
+            is_loaded = true;
         }
 
         /// <summary>

@@ -279,6 +279,7 @@ namespace Effects
             tex.Delete();
             Delete();
             shader.Delete();
+            fbo.Delete();
         }
     }
 }

@@ -34,15 +34,16 @@ namespace VBO
 		public VertexBufferObject(string layout_type, BufferUsageHint bufferusagehint, bool use_indices)
 		{
 			this.use_indices = use_indices;
-			// Slot 0 of VBOid is always the vertex buffer. Slot 1 is the index buffer and exists
-			// only when use_indices is set.
-			int num = use_indices ? 2 : 1;
+			// Slot 0 of VBOid is the vertex buffer and slot 1 the index buffer, which is bound only
+			// when use_indices is set. Both exist, since loading a file turns indices on.
+			int num = 2;
 
 			VBOid = new uint[num];
 			GL.GenBuffers(num, VBOid);
 
 			// fixa ihop vertex-attribut-layout
-			ParseLayoutType(layout_type);
+			if (ParseLayoutType(layout_type) < 0)
+				throw new ArgumentException("Unknown vertex layout " + layout_type);
 			this.layout_type = layout_type;
 			this.bufferusagehint = bufferusagehint;
 		}
@@ -75,7 +76,7 @@ namespace VBO
 
 			// The layout is read as letter-digit pairs, case-insensitive, with one digit per pair.
 			// "V3N3T2" gives v=3, n=3, t=2. A trailing unpaired character is skipped. A size above
-			// 4 or an unknown letter returns -1 and leaves layout unset.
+			// 4 or an unknown letter returns -1 and leaves layout unset, and the constructor throws.
 			for (int i = 0; i < layout_type.Length - 1; i += 2)
 			{
 				char t = char.ToLower(layout_type[i]);
@@ -129,7 +130,7 @@ namespace VBO
 
 
 		/// <summary>
-		/// This frees every id generated in the constructor, which is one buffer or two.
+		/// This frees every id generated in the constructor, the vertex and the index buffer.
 		/// </summary>
 		public void Delete()
 		{

@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Globalization;
 using System.IO;
+using System.Linq;
 
 using static Extension.MathF;
 
@@ -77,9 +78,7 @@ namespace VBO
 			}
 			else
 			{
-				// This divides the vertex count by the layout dimension sum, so it draws fewer
-				// vertices than the array holds.
-				GL.DrawArrays(mode, 0, this.vertices.Length / this.layout.GetSumDim());
+				GL.DrawArrays(mode, 0, this.vertices.Length);
 			}
 
             this.ReleaseBuffers();
@@ -107,6 +106,9 @@ namespace VBO
 
             VertexVNT[] vertices = new VertexVNT[0];
             List<ushort> indices = new List<ushort>();
+            Dictionary<string, ushort> corners = new Dictionary<string, ushort>();
+            List<VertexVNT> extra = new List<VertexVNT>();
+            bool[] taken = new bool[0];
 
             List<Vector3> positions = new List<Vector3>();
             List<Vector3> normals = new List<Vector3>();
@@ -114,11 +116,10 @@ namespace VBO
 
             foreach (string line in lines)
             {
-                if (line == "")
+                if (line.Length < 2)
                 {
                     continue;
                 }
-                // A line shorter than two characters throws here.
                 string temp = line.Substring(0, 2);
                 if (temp.Equals("v "))
                 { //consider the case where the next character is a space
@@ -163,16 +164,17 @@ namespace VBO
 					// vertices have now been loaded, prepare vertices
 					if (vertices.Length == 0)
 					{
-						// The vertex array is sized from the positions seen before the first face,
-						// so positions listed after any face line are out of range.
-						vertices = new VertexVNT[positions.Count];
+						// One slot for each position in the file, so positions listed after a
+						// face line fit too.
+						vertices = new VertexVNT[lines.Count(l => l.StartsWith("v "))];
+						taken = new bool[vertices.Length];
 					}
 
 					//building edges, need to account for texcoords and normals
-					string[] lsplit = line.Substring(2).Split(new char[] { ' ' }); //process the three components of the face
-                    // Every token of the face line is emitted as an index, so only triangular
-                    // faces match the default Triangles mode; a trailing space gives an empty
-                    // token and ushort.Parse throws.
+					string[] lsplit = line.Substring(2).Split(new char[] { ' ' }, StringSplitOptions.RemoveEmptyEntries); //process the three components of the face
+                    // A face of more than three corners is split into a fan of triangles, to
+                    // match the default Triangles mode.
+                    List<ushort> face = new List<ushort>();
                     for (int i = 0; i < lsplit.Length; ++i)
                     {
                         //current piece of description
@@ -202,28 +204,48 @@ namespace VBO
                             v1 = normals[id1];
                         }
 
-						// One vertex per position index: if a position is reused with a different
-						// normal or texture coordinate, the last face wins and earlier faces share
-						// it.
-						vertices[id] = new VertexVNT()
+						// A corner seen before reuses its vertex. A position that comes back with
+						// another normal or texture coordinate gets a vertex of its own after the
+						// position slots.
+						ushort vid;
+						if (!corners.TryGetValue(curr, out vid))
 						{
-							TexCoord = v01,
-							Normal = v1,
-							Position = pos
-						};
+							VertexVNT vertex = new VertexVNT()
+							{
+								TexCoord = v01,
+								Normal = v1,
+								Position = pos
+							};
+							vid = taken[id] ? (ushort)(vertices.Length + extra.Count) : id;
+							if (taken[id])
+								extra.Add(vertex);
+							else
+								vertices[id] = vertex;
+							taken[id] = true;
+							corners.Add(curr, vid);
+						}
 
-						indices.Add(id);
+						face.Add(vid);
+					}
+					for (int i = 2; i < face.Count; ++i)
+					{
+						indices.Add(face[0]);
+						indices.Add(face[i - 1]);
+						indices.Add(face[i]);
 					}
                 }
             }
 
+            vertices = vertices.Concat(extra).ToArray();
             use_indices = true;
 
-			// When not buffering now, indices are dropped and only the vertices are kept.
 			if (buffernow)
 				BufferMeshData(vertices, indices.ToArray());
 			else
+			{
 				this.vertices = vertices;
+				this.indices = indices.ToArray();
+			}
 		}
 
     }
@@ -267,8 +289,7 @@ namespace VBO
 			BindBuffers();
 			//Buffer data for XYZ NXNYNZ
 			GL.BufferData<VertexVN>(BufferTarget.ArrayBuffer, (IntPtr)(vertices.Length * VertexVN.Stride()), vertices, bufferusagehint);
-			// Indexed upload assumes indices is non-null whenever use_indices is set.
-			if (use_indices)
+			if (use_indices && indices != null)
                 GL.BufferData<ushort>(BufferTarget.ElementArrayBuffer, (IntPtr)(indices.Length * sizeof(ushort)), indices, BufferUsageHint.StaticDraw);
 			ReleaseBuffers();
 		}
@@ -285,7 +306,7 @@ namespace VBO
 				GL.DrawElements(mode, this.indices.Length, DrawElementsType.UnsignedShort, (IntPtr)0);
 			else
 			{
-                GL.DrawArrays(mode, 0, this.vertices.Length / this.layout.GetSumDim());
+                GL.DrawArrays(mode, 0, this.vertices.Length);
             }
 			this.ReleaseBuffers();
 
@@ -309,13 +330,16 @@ namespace VBO
 
 			VertexVN[] vertices = new VertexVN[0];
 			List<ushort> indices = new List<ushort>();
+			Dictionary<string, ushort> corners = new Dictionary<string, ushort>();
+			List<VertexVN> extra = new List<VertexVN>();
+			bool[] taken = new bool[0];
 
 			List<Vector3> positions = new List<Vector3>();
 			List<Vector3> normals = new List<Vector3>();
 
 			foreach (string line in lines)
 			{
-				if (line == "")
+				if (line.Length < 2)
 				{
 					continue;
 				}
@@ -347,13 +371,14 @@ namespace VBO
 				{
 					if (vertices.Length == 0)
 					{
-						// As in the textured loader, the array length is fixed by positions read
-						// before the first face.
-						vertices = new VertexVN[positions.Count];
+						// As in the textured loader, one slot for each position in the file.
+						vertices = new VertexVN[lines.Count(l => l.StartsWith("v "))];
+						taken = new bool[vertices.Length];
 					}
 
 					//building edges, need to account for texcoords and normals
-					string[] lsplit = line.Substring(2).Split(new char[] { ' ' }); //process the three components of the face
+					string[] lsplit = line.Substring(2).Split(new char[] { ' ' }, StringSplitOptions.RemoveEmptyEntries); //process the three components of the face
+					List<ushort> face = new List<ushort>();
 					for (int i = 0; i < lsplit.Length; ++i)
 					{
 						//current piece of description
@@ -371,23 +396,41 @@ namespace VBO
 						}
 
 
-						// A shared position keeps only the normal from its last face reference, so
-						// hard edges are smoothed away.
-						vertices[id] = new VertexVN()
+						// As in the textured loader, a position that comes back with another
+						// normal gets a vertex of its own after the position slots.
+						ushort vid;
+						if (!corners.TryGetValue(curr, out vid))
 						{
-							Normal = v1,
-							Position = pos
-						};
+							VertexVN vertex = new VertexVN()
+							{
+								Normal = v1,
+								Position = pos
+							};
+							vid = taken[id] ? (ushort)(vertices.Length + extra.Count) : id;
+							if (taken[id])
+								extra.Add(vertex);
+							else
+								vertices[id] = vertex;
+							taken[id] = true;
+							corners.Add(curr, vid);
+						}
 
-						indices.Add(id);
+						face.Add(vid);
+					}
+					for (int i = 2; i < face.Count; ++i)
+					{
+						indices.Add(face[0]);
+						indices.Add(face[i - 1]);
+						indices.Add(face[i]);
 					}
 				}
 			}
 
+			vertices = vertices.Concat(extra).ToArray();
 			use_indices = true;
 
 			if(buffernow) BufferMeshData(vertices, indices.ToArray());
-			else this.vertices = vertices;
+			else { this.vertices = vertices; this.indices = indices.ToArray(); }
 		}
 
 		public VertexVN[] GetVertices()

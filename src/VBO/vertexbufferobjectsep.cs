@@ -161,14 +161,15 @@ namespace VBO
 
             // Count of duplicated vertices appended after the original positions.
             int num_new = 0;
+            // Every position in the file has a slot, so positions listed after a face line fit too.
+            int num_pos = lines.Count(x => x.StartsWith("v "));
 
             foreach (string l in lines)
             {
-                if (l == "")
+                if (l.Length < 2)
                     continue;
 
                 string line = l;
-                // Every non-empty line must be at least two characters long, or Substring throws.
                 string linetype = line.Substring(0, 2);
                 string[] pars;
 
@@ -196,30 +197,28 @@ namespace VBO
                 else if (linetype.Equals("f "))
                 {
                     // Normals begin right after the positions and texcoords after the normals,
-                    // both sized from the position count; all "v" lines must therefore come before
-                    // the first "f" line.
-                    int off_n = p.Count;
-                    int off_t = p.Count * 2;
+                    // both sized from the position count of the whole file.
+                    int off_n = num_pos * 3;
+                    int off_t = num_pos * 6;
 
                     if (v.Length == 0)
                     {
                         // Room for 3 position, 3 normal and 2 texcoord floats per position; for 10
-                        // positions p.Count is 30 and the array holds 30+30+20 = 80 floats.
-                        v = new float[p.Count * 2 + p.Count * 2 / 3];
+                        // positions the array holds 30+30+20 = 80 floats.
+                        v = new float[num_pos * 8];
 
                         for (int i = 0; i < v.Length; i++)
                             v[i] = 9999;
                     }
 
-                    pars = line.Substring(2).Split(' ');
+                    pars = line.Substring(2).Split(new char[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
                     
                     for (int i = 0; i < pars.Length; i++)
                     {
                         string[] sub = pars[i].Split('/');
                         // Face indices are 1-based; this turns one into the first float of that
-                        // position, e.g. index 4 gives 9. The ushort cast wraps once a float
-                        // offset passes 65535.
-                        ushort ptr = (ushort)((ushort.Parse(sub[0]) - 1) * 3);
+                        // position, e.g. index 4 gives 9.
+                        int ptr = (ushort.Parse(sub[0]) - 1) * 3;
 
                         // The first use of a position copies its data into its own slot.
                         if (v[ptr] == 9999)
@@ -229,15 +228,13 @@ namespace VBO
                                 v[ptr + j] = p[ptr + j];
                             if (sub.Length > 2)
                             {
-                                ushort ptr2 = (ushort)((ushort.Parse(sub[2]) - 1) * 3);
+                                int ptr2 = (ushort.Parse(sub[2]) - 1) * 3;
                                 for (int j = 0; j < 3; j++)
                                     v[off_n + ptr + j] = n[ptr2 + j];
                             }
-                            // Needs a "p/t" or "p/t/n" token; a bare "p" leaves sub with one
-                            // element and sub[1] throws.
-                            if (sub[1] != "")
+                            if (sub.Length > 1 && sub[1] != "")
                             {
-                                ushort ptr3 = (ushort)((ushort.Parse(sub[1]) - 1) * 2);
+                                int ptr3 = (ushort.Parse(sub[1]) - 1) * 2;
                                 for (int j = 0; j < 2; j++)
                                     v[off_t + ptr / 3 * 2 + j] = t[ptr3 + j];
                             }
@@ -246,17 +243,13 @@ namespace VBO
                         }
                         else
                         {
-                            // A position seen again adds an index only when the corner has a
-                            // texcoord; without one no index is added, which shifts the following
-                            // corners.
-                            if (sub[1] != "")
+                            // A position seen again without a texcoord shares its first vertex.
+                            if (sub.Length > 1 && sub[1] != "")
                             {
-                                ushort ptr3 = (ushort)((ushort.Parse(sub[1]) - 1) * 2);
+                                int ptr3 = (ushort.Parse(sub[1]) - 1) * 2;
                                 float tmp1 = v[off_t + ptr / 3];
                                 float tmp2 = t[ptr3];
-                                // Only the u component is compared, so a reuse that differs only
-                                // in v shares the first vertex.
-                                if (v[off_t + ptr / 3 * 2] != t[ptr3])
+                                if (v[off_t + ptr / 3 * 2] != t[ptr3] || v[off_t + ptr / 3 * 2 + 1] != t[ptr3 + 1])
                                 {
 
                                     float curr;
@@ -272,7 +265,7 @@ namespace VBO
                                     }
                                     if (sub.Length > 2)
                                     {
-                                        ushort ptr2 = (ushort)((ushort.Parse(sub[2]) - 1) * 3);
+                                        int ptr2 = (ushort.Parse(sub[2]) - 1) * 3;
                                         for (int j = 0; j < 3; j++)
                                         {
                                             curr = n[ptr2 + j];
@@ -282,7 +275,7 @@ namespace VBO
 
                                     // Duplicates are numbered after all original positions, in the
                                     // order they are found.
-                                    ushort nowind = (ushort)(p.Count / 3 + num_new);
+                                    ushort nowind = (ushort)(num_pos + num_new);
                                     e.Add(nowind);
 
                                     num_new++;
@@ -292,6 +285,8 @@ namespace VBO
                                     e.Add((ushort)(ptr/3));
                                 }
                             }
+                            else
+                                e.Add((ushort)(ptr / 3));
                         }
                     }
                 }
