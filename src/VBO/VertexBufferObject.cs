@@ -130,6 +130,27 @@ namespace VBO
 
 
 		/// <summary>
+		/// The vertex index of an OBJ face corner. A corner seen before reuses its vertex; the first
+		/// corner of a position takes that position's slot, and a position that comes back with
+		/// another normal or texture coordinate gets a vertex of its own in extra, after the slots.
+		/// </summary>
+		protected static ushort AddCorner<T>(Dictionary<string, ushort> corners, string corner, ushort id, T vertex, T[] slots, bool[] taken, List<T> extra)
+		{
+			ushort vid;
+			if (!corners.TryGetValue(corner, out vid))
+			{
+				vid = taken[id] ? (ushort)(slots.Length + extra.Count) : id;
+				if (taken[id])
+					extra.Add(vertex);
+				else
+					slots[id] = vertex;
+				taken[id] = true;
+				corners.Add(corner, vid);
+			}
+			return vid;
+		}
+
+		/// <summary>
 		/// This frees every id generated in the constructor, the vertex and the index buffer.
 		/// </summary>
 		public void Delete()

@@ -204,28 +204,14 @@ namespace VBO
                             v1 = normals[id1];
                         }
 
-						// A corner seen before reuses its vertex. A position that comes back with
-						// another normal or texture coordinate gets a vertex of its own after the
-						// position slots.
-						ushort vid;
-						if (!corners.TryGetValue(curr, out vid))
+						VertexVNT vertex = new VertexVNT()
 						{
-							VertexVNT vertex = new VertexVNT()
-							{
-								TexCoord = v01,
-								Normal = v1,
-								Position = pos
-							};
-							vid = taken[id] ? (ushort)(vertices.Length + extra.Count) : id;
-							if (taken[id])
-								extra.Add(vertex);
-							else
-								vertices[id] = vertex;
-							taken[id] = true;
-							corners.Add(curr, vid);
-						}
+							TexCoord = v01,
+							Normal = v1,
+							Position = pos
+						};
 
-						face.Add(vid);
+						face.Add(AddCorner(corners, curr, id, vertex, vertices, taken, extra));
 					}
 					for (int i = 2; i < face.Count; ++i)
 					{
@@ -396,26 +382,13 @@ namespace VBO
 						}
 
 
-						// As in the textured loader, a position that comes back with another
-						// normal gets a vertex of its own after the position slots.
-						ushort vid;
-						if (!corners.TryGetValue(curr, out vid))
+						VertexVN vertex = new VertexVN()
 						{
-							VertexVN vertex = new VertexVN()
-							{
-								Normal = v1,
-								Position = pos
-							};
-							vid = taken[id] ? (ushort)(vertices.Length + extra.Count) : id;
-							if (taken[id])
-								extra.Add(vertex);
-							else
-								vertices[id] = vertex;
-							taken[id] = true;
-							corners.Add(curr, vid);
-						}
+							Normal = v1,
+							Position = pos
+						};
 
-						face.Add(vid);
+						face.Add(AddCorner(corners, curr, id, vertex, vertices, taken, extra));
 					}
 					for (int i = 2; i < face.Count; ++i)
 					{
