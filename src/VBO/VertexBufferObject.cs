@@ -151,6 +151,20 @@ namespace VBO
 		}
 
 		/// <summary>
+		/// Adds a face's corners as a fan of triangles, so a face of more than three corners matches
+		/// the default Triangles mode.
+		/// </summary>
+		protected static void AddFan(List<ushort> face, List<ushort> indices)
+		{
+			for (int i = 2; i < face.Count; ++i)
+			{
+				indices.Add(face[0]);
+				indices.Add(face[i - 1]);
+				indices.Add(face[i]);
+			}
+		}
+
+		/// <summary>
 		/// This frees every id generated in the constructor, the vertex and the index buffer.
 		/// </summary>
 		public void Delete()

@@ -172,8 +172,6 @@ namespace VBO
 
 					//building edges, need to account for texcoords and normals
 					string[] lsplit = line.Substring(2).Split(new char[] { ' ' }, StringSplitOptions.RemoveEmptyEntries); //process the three components of the face
-                    // A face of more than three corners is split into a fan of triangles, to
-                    // match the default Triangles mode.
                     List<ushort> face = new List<ushort>();
                     for (int i = 0; i < lsplit.Length; ++i)
                     {
@@ -213,12 +211,7 @@ namespace VBO
 
 						face.Add(AddCorner(corners, curr, id, vertex, vertices, taken, extra));
 					}
-					for (int i = 2; i < face.Count; ++i)
-					{
-						indices.Add(face[0]);
-						indices.Add(face[i - 1]);
-						indices.Add(face[i]);
-					}
+					AddFan(face, indices);
                 }
             }
 
@@ -390,12 +383,7 @@ namespace VBO
 
 						face.Add(AddCorner(corners, curr, id, vertex, vertices, taken, extra));
 					}
-					for (int i = 2; i < face.Count; ++i)
-					{
-						indices.Add(face[0]);
-						indices.Add(face[i - 1]);
-						indices.Add(face[i]);
-					}
+					AddFan(face, indices);
 				}
 			}
 
