@@ -4,8 +4,6 @@ using OpenTK.Graphics.OpenGL;
 using OpenTK.Input;
 using VBO;
 
-using static Extension.MathF;
-
 namespace Effects
 {
     /// <summary>

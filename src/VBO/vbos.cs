@@ -7,8 +7,6 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 
-using static Extension.MathF;
-
 namespace VBO
 {
 	/// <summary>
