@@ -93,14 +93,9 @@ namespace VBO
         /// <param name="buffernow">If set to <c>true</c> then buffer mesh data now.</param>
 		public override void LoadFromFile(string fn, bool buffernow = true)
 		{
-			// The cloned culture is never used below; every number is parsed with the invariant
-			// culture, so a comma decimal separator is never accepted.
-			CultureInfo ci = (CultureInfo)CultureInfo.CurrentCulture.Clone();
-			ci.NumberFormat.CurrencyDecimalSeparator = ".";
-
 			string[] lines = new string[0];
 			try { lines = File.ReadAllLines(fn); }
-            catch (FileNotFoundException e) { Console.WriteLine("File " + fn + " not found."); return; }
+            catch (FileNotFoundException) { Console.WriteLine("File " + fn + " not found."); return; }
 
             VertexVNT[] vertices = new VertexVNT[0];
             List<ushort> indices = new List<ushort>();
@@ -183,10 +178,7 @@ namespace VBO
                         Vector2 v01 = new Vector2();
                         Vector3 v1 = new Vector3();
 
-						Vector3 pos;
-                        id = (ushort)(ushort.Parse(item[0]) - 1);
-
-						pos = positions[id];
+						Vector3 pos = positions[id];
 
 						// An empty texture slot, as in "1//3", leaves the coordinate at zero.
 						if (item.Length > 1 && item[1] != "")
@@ -298,12 +290,9 @@ namespace VBO
         /// <param name="buffernow"></param>
         public override void LoadFromFile(string fn, bool buffernow = true)
 		{
-			CultureInfo ci = (CultureInfo)CultureInfo.CurrentCulture.Clone();
-			ci.NumberFormat.CurrencyDecimalSeparator = ".";
-
 			string[] lines = new string[0];
 			try { lines = File.ReadAllLines(fn); }
-			catch (FileNotFoundException e) { Console.WriteLine("File " + fn + " not found."); return; }
+			catch (FileNotFoundException) { Console.WriteLine("File " + fn + " not found."); return; }
 
 			VertexVN[] vertices = new VertexVN[0];
 			List<ushort> indices = new List<ushort>();
@@ -446,7 +435,7 @@ namespace VBO
 				use_indices = false;
 
 			BindBuffers();
-			int size = vertices.Length * (3 + 4) * sizeof(float);
+			int size = vertices.Length * VertexVC.Stride();
 			GL.BufferData<VertexVC>(BufferTarget.ArrayBuffer, (IntPtr)size, vertices, bufferusagehint);
 			if (use_indices)
 				GL.BufferData<ushort>(BufferTarget.ElementArrayBuffer, (IntPtr)(indices.Length * sizeof(ushort)), indices, BufferUsageHint.StaticDraw);
@@ -461,12 +450,12 @@ namespace VBO
 		public unsafe void BufferSomeMeshData(int start, int length)
         {
 			BindBuffers();
-			int abc = start * VertexVC.Stride();
+			int offset = start * VertexVC.Stride();
 			// The array is pinned so the GL upload can read straight from managed memory without
 			// it moving.
 			fixed (VertexVC* ptr = &vertices[start])
 			{
-				GL.BufferSubData(BufferTarget.ArrayBuffer, (IntPtr)abc, (IntPtr)(length * (3 + 4) * sizeof(float)), (IntPtr)ptr);
+				GL.BufferSubData(BufferTarget.ArrayBuffer, (IntPtr)offset, (IntPtr)(length * VertexVC.Stride()), (IntPtr)ptr);
 			}
 			ReleaseBuffers();
 		}

@@ -125,9 +125,6 @@ namespace VBO
         /// </summary>
         public override void LoadFromFile(string fn, bool buffernow)
         {
-            CultureInfo def_cul = (CultureInfo)CultureInfo.CurrentCulture.Clone();
-            def_cul.NumberFormat.CurrencyDecimalSeparator = ".";
-
             // load file
             string[] lines = new string[0];
             try
@@ -164,12 +161,11 @@ namespace VBO
             // Every position in the file has a slot, so positions listed after a face line fit too.
             int num_pos = lines.Count(x => x.StartsWith("v "));
 
-            foreach (string l in lines)
+            foreach (string line in lines)
             {
-                if (l.Length < 2)
+                if (line.Length < 2)
                     continue;
 
-                string line = l;
                 string linetype = line.Substring(0, 2);
                 string[] pars;
 
@@ -247,20 +243,15 @@ namespace VBO
                             if (sub.Length > 1 && sub[1] != "")
                             {
                                 int ptr3 = (ushort.Parse(sub[1]) - 1) * 2;
-                                float tmp1 = v[off_t + ptr / 3];
-                                float tmp2 = t[ptr3];
                                 if (v[off_t + ptr / 3 * 2] != t[ptr3] || v[off_t + ptr / 3 * 2 + 1] != t[ptr3 + 1])
                                 {
 
-                                    float curr;
                                     for (int j = 0; j < 2; j++)
                                     {
-                                        curr = t[ptr3 + j];
                                         unt.Add(t[ptr3 + j]);
                                     }
                                     for (int j = 0; j < 3; j++)
                                     {
-                                        curr = p[ptr + j];
                                         unp.Add(p[ptr + j]);
                                     }
                                     if (sub.Length > 2)
@@ -268,7 +259,6 @@ namespace VBO
                                         int ptr2 = (ushort.Parse(sub[2]) - 1) * 3;
                                         for (int j = 0; j < 3; j++)
                                         {
-                                            curr = n[ptr2 + j];
                                             unn.Add(n[ptr2 + j]);
                                         }
                                     }
@@ -332,8 +322,7 @@ namespace VBO
             f = vertices;
             this.indices = indices;
 
-            int stride = 0;
-            stride = layout.GetSumDim();
+            int stride = layout.GetSumDim();
 
             num_points = vertices.Length / stride;
 
