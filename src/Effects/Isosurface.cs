@@ -96,7 +96,6 @@ namespace Effects
             float dy = (max.Y - min.Y) / (ydim - 1);
             float dz = (max.Z - min.Z) / (zdim - 1);
 
-            int index = 0;
             // The loop counter named z walks the first dimension and x the last, matching
             // getVind's order.
             for (int ind = 0, z = 0; z < xdim; z++)

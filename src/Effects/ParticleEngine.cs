@@ -226,8 +226,7 @@ namespace Effects
                 // instead of moving this frame.
                 if (d.Life <= 0)
                 {
-                    ref VertexVC v2 = ref particles[a];
-                    v2 = d.Rejuvenate(particles[a]);
+                    particles[a] = d.Rejuvenate(particles[a]);
                 }
                 else
                 {
@@ -235,8 +234,7 @@ namespace Effects
                     // Alpha drops by dimfactor/life each frame, e.g. dimfactor 1 and life 10 take
                     // off 0.1 per update; life is the engine value, not the particle's own.
                     Vector4 col = new Vector4(v.Color.X, v.Color.Y, v.Color.Z, v.Color.W - dimfactor / life);
-                    ref VertexVC v2 = ref particles[a];
-                    v2 = new VertexVC
+                    particles[a] = new VertexVC
                     {
                         Position = pos, Color = col
                     };
@@ -265,8 +263,7 @@ namespace Effects
             // Additive blending: colours add up and brighten where particles overlap, so drawing
             // order doesn't matter.
             GL.BlendFunc(BlendingFactorSrc.SrcAlpha, BlendingFactorDest.One);
-            float[] params_threeway;
-            params_threeway = new float[3];
+            float[] params_threeway = new float[3];
             params_threeway[0] = 0.5f;
             // Attenuation coefficients (a, b, c) = (0.5, 0, 0.01): sprite size scales with
             // 1/sqrt(a + b*d + c*d^2) for eye distance d.
@@ -338,7 +335,7 @@ namespace Effects
         {
             float rnd = span_life_to - span_life_from;
             float rndf = (float)(r.NextDouble() * rnd + span_life_from) * v;
-            return (float)rndf;
+            return rndf;
         }
 
 

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using OpenTK;
 using OpenTK.Input;
-using OpenTK.Platform;
 using OpenTK.Graphics;
 using OpenTK.Graphics.OpenGL;
 using VBO;
@@ -266,9 +265,6 @@ namespace StarterKit
                 capt.Start();
             }
 
-            IWindowInfo info = this.WindowInfo;
-
-
             // The native handle is read by reflection from the platform window info. If that type
             // has no "WindowHandle" property, prop is null and the next line throws.
             object obj = this.WindowInfo;
@@ -298,7 +294,7 @@ namespace StarterKit
 
             // The field of view is 45°, and anything closer than 1 or farther than 30 units is
             // clipped. A 1280x720 window gives an aspect of about 1.778.
-            Matrix4 perspective = Matrix4.CreatePerspectiveFieldOfView((float)Math.PI / 4.0f, (float)Width / (float)Height, 1.0f, 30);
+            Matrix4 perspective = Matrix4.CreatePerspectiveFieldOfView((float)Math.PI / 4.0f, (float)Width / Height, 1.0f, 30);
             GL.MatrixMode(MatrixMode.Projection);
             GL.LoadMatrix(ref perspective);
             GL.MatrixMode(MatrixMode.Modelview);

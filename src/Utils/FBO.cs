@@ -211,7 +211,7 @@ namespace Utils
             GL.LoadIdentity();
             // The projection spans the window size in pixels centred on the origin, so a quad of
             // ±size/2 fills the window exactly when the buffer and window sizes match.
-            Matrix4 ortho_projection = Matrix4.CreateOrthographic((float)w, (float)h, -1.0f, 1.0f);
+            Matrix4 ortho_projection = Matrix4.CreateOrthographic(w, h, -1.0f, 1.0f);
             GL.LoadMatrix(ref ortho_projection);
 
             GL.MatrixMode(MatrixMode.Modelview);
@@ -277,7 +277,7 @@ namespace Utils
             GL.PushMatrix();
             GL.LoadIdentity();
 
-            Matrix4 ortho_projection = Matrix4.CreateOrthographic((float)w, (float)h, -1.0f, 1.0f);
+            Matrix4 ortho_projection = Matrix4.CreateOrthographic(w, h, -1.0f, 1.0f);
             GL.LoadMatrix(ref ortho_projection);
 
             GL.MatrixMode(MatrixMode.Modelview);
@@ -335,7 +335,7 @@ namespace Utils
             GL.PushMatrix();
             GL.LoadIdentity();
 
-            Matrix4 ortho_projection = Matrix4.CreateOrthographic((float)w, (float)h, -1.0f, 1.0f);
+            Matrix4 ortho_projection = Matrix4.CreateOrthographic(w, h, -1.0f, 1.0f);
             GL.LoadMatrix(ref ortho_projection);
 
             GL.MatrixMode(MatrixMode.Modelview);

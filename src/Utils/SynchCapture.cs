@@ -68,7 +68,6 @@ namespace Utils{
                 Console.WriteLine("Could not write " + fn + ": " + e.Message);
                 return;
             }
-            int i = 0;
             file.WriteLine(synchpoints.Count);
             // Keys are ordered by time, not id, through SynchTime.CompareTo.
             var sp = synchpoints.Keys.OrderBy(k => synchpoints[k]);
@@ -82,7 +81,6 @@ namespace Utils{
                 int seconds = time.Seconds;
                 int millis = time.Milliseconds;
                 file.WriteLine(val.SpID + " " + val.Time + " " + minutes + ":" + seconds + ":" + millis);
-                ++i;
             }
             file.Close();
         }

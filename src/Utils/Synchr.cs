@@ -178,8 +178,7 @@ namespace Utils{
             }
             // Copying a Stack reverses it, so the first line in the file ends up on top and points
             // come out in file order.
-            Stack<SynchPoint> tmp_tags = new Stack<SynchPoint>(tags);
-            return tmp_tags;
+            return new Stack<SynchPoint>(tags);
         }
 
         public void LoadSynchFiles(String timefile = "data/synchtime_dump.txt", String synchfile = "data/scenes.synch")
