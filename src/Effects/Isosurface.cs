@@ -96,17 +96,15 @@ namespace Effects
             float dy = (max.Y - min.Y) / (ydim - 1);
             float dz = (max.Z - min.Z) / (zdim - 1);
 
-            // The loop counter named z walks the first dimension and x the last, matching
-            // getVind's order.
-            for (int ind = 0, z = 0; z < xdim; z++)
+            for (int ind = 0, x = 0; x < xdim; x++)
             {
                 for (int y = 0; y < ydim; y++)
                 {
-                    for (int x = 0; x < zdim; x++)
+                    for (int z = 0; z < zdim; z++)
                     {
-                        vertices[ind] = min.X + z * dx;
+                        vertices[ind] = min.X + x * dx;
                         vertices[ind + 1] = min.Y + y * dy;
-                        vertices[ind + 2] = min.Z + x * dz;
+                        vertices[ind + 2] = min.Z + z * dz;
 
                         // scalar field to be filled later
 
@@ -126,19 +124,19 @@ namespace Effects
             int offset = num_points*3;
             float lambda = 0.4f;
 
-            for (int z = 1; z < xdim - 1; z++)
+            for (int x = 1; x < xdim - 1; x++)
             {
                 for (int y = 1; y < ydim - 1; y++)
                 {
-                    for (int x = 1; x < zdim - 1; x++)
+                    for (int z = 1; z < zdim - 1; z++)
                     {
-                        int index = getVind(z, y, x);
-				        int v_left  = getVind(z-1, y, x);
-				        int v_right = getVind(z+1, y, x);
-				        int v_up    = getVind(z, y-1, x);
-				        int v_down  = getVind(z, y+1, x);
-				        int v_front = getVind(z, y, x-1);
-				        int v_back  = getVind(z, y, x+1);
+                        int index = getVind(x, y, z);
+				        int v_left  = getVind(x-1, y, z);
+				        int v_right = getVind(x+1, y, z);
+				        int v_up    = getVind(x, y-1, z);
+				        int v_down  = getVind(x, y+1, z);
+				        int v_front = getVind(x, y, z-1);
+				        int v_back  = getVind(x, y, z+1);
 
 
                         // Half the difference of the two neighbours, scaled by 1/lambda; neighbour
@@ -205,18 +203,18 @@ namespace Effects
             ushort[] v = new ushort[8];
 
             // tetrahedonize !
-            for (int z = 0; z < xdim - 1; z++)
+            for (int x = 0; x < xdim - 1; x++)
                 for (int y = 0; y < ydim - 1; y++)
-                    for (int x = 0; x < zdim - 1; x++)
+                    for (int z = 0; z < zdim - 1; z++)
                     {
-                        v[0] = (ushort)getVind(z, y, x);
-                        v[1] = (ushort)getVind(z+1, y, x);
-                        v[2] = (ushort)getVind(z+1, y+1, x);
-                        v[3] = (ushort)getVind(z, y+1, x);
-                        v[4] = (ushort)getVind(z, y, x+1);
-                        v[5] = (ushort)getVind(z+1, y, x+1);
-                        v[6] = (ushort)getVind(z+1, y+1, x+1);
-                        v[7] = (ushort)getVind(z, y+1, x+1);
+                        v[0] = (ushort)getVind(x, y, z);
+                        v[1] = (ushort)getVind(x+1, y, z);
+                        v[2] = (ushort)getVind(x+1, y+1, z);
+                        v[3] = (ushort)getVind(x, y+1, z);
+                        v[4] = (ushort)getVind(x, y, z+1);
+                        v[5] = (ushort)getVind(x+1, y, z+1);
+                        v[6] = (ushort)getVind(x+1, y+1, z+1);
+                        v[7] = (ushort)getVind(x, y+1, z+1);
 
                         
                         // Six tetrahedra fill each cube, all sharing the diagonal from v0 to v6 in
