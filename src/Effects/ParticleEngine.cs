@@ -27,7 +27,7 @@ namespace Effects
         protected VertexBufferObjectILVC vbo;
         protected Vector4 color = new Vector4(0.33f, 0.45f, 1.0f, 0.5f);
         protected Vector3 location = new Vector3(0.0f, 0.0f, 0.0f);
-        protected Vector3 g = new Vector3(1.0f,1.0f,1.0f);
+        protected Vector3 direction = new Vector3(1.0f,1.0f,1.0f);
         protected float aging = 0.0f;
         protected float dimfactor = 0.0f;
         protected Vector3 span_dir_from;
@@ -67,8 +67,8 @@ namespace Effects
         }
         public Vector3 Direction
         {
-            set { g = value; }
-            get { return g; }
+            set { direction = value; }
+            get { return direction; }
         }
 
         public float Aging
@@ -161,7 +161,7 @@ namespace Effects
 
         protected void CreateParticle(int i, bool randomize_pos=true, bool randomize_dir = true, bool randomize_color= true, bool randomize_life=true)
         {
-            CreateParticle(i, this.location, this.g, this.color,randomize_pos, randomize_dir, randomize_color, randomize_life);
+            CreateParticle(i, this.location, this.direction, this.color,randomize_pos, randomize_dir, randomize_color, randomize_life);
         }
 
         /**

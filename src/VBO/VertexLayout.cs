@@ -43,11 +43,11 @@ namespace VBO
 		}
 
 		// Dim of attrib
-		public int GetDim(AttribType position, int num = 0)
+		public int GetDim(AttribType type, int num = 0)
 		{
 			// num is added to the slot index, so a nonzero num only makes sense for OTHER. An
 			// index past the end throws.
-			if (attribs[(int)position + num] != null) return attribs[(int)position + num].Dim;
+			if (attribs[(int)type + num] != null) return attribs[(int)type + num].Dim;
 			return -1;
 		}
 		public int GetDim(int i)
@@ -65,16 +65,16 @@ namespace VBO
 		}
 
 		// Location of attrib
-		public int GetLocation(AttribType position, int num = 0)
+		public int GetLocation(AttribType type, int num = 0)
 		{
-			if (attribs[(int)position + num] != null) return attribs[(int)position + num].Location;
+			if (attribs[(int)type + num] != null) return attribs[(int)type + num].Location;
 			return -1;
 		}
 
 		// Kollar om attributet används
-		public bool IsUsed(AttribType position, int num = 0)
+		public bool IsUsed(AttribType type, int num = 0)
 		{
-			return (attribs[(int)position + num] != null);
+			return (attribs[(int)type + num] != null);
 		}
 
 		// används av shadern
@@ -90,14 +90,14 @@ namespace VBO
 		/// </summary>
 		public int GetOffset(AttribType type, int num = 0)
 		{
-			int num2 = 0;
+			int offset = 0;
 			int ending = (int)type;
 			if (type == AttribType.OTHER) ending += num;
 			for (int i = 0; i < ending; i++)
 			{
-				if (attribs[i] != null) num2 += attribs[i].Dim;
+				if (attribs[i] != null) offset += attribs[i].Dim;
 			}
-			return num2;
+			return offset;
 		}
 
 		public VertexLayout(int v, int n, int c, int t, int[] a)
