@@ -19,7 +19,7 @@ namespace Utils
         public TextureUnit Slot { get { return slot; } }
 
         /// <summary>
-        /// A static shared by all textures; nothing shown reads or writes it.
+        /// A static shared by all textures; nothing reads it.
         /// </summary>
         static int next_active_slot = 0;
 
